@@ -6,6 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Interop;
 using System.Windows.Media;
+using ELDALIA.LORDEBEX.Help.Wpf.UI.Theming;
 
 namespace ELDALIA.LORDEBEX.Licensing.Wpf.UI.Theming;
 

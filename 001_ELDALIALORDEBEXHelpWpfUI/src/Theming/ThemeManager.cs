@@ -622,6 +622,10 @@ public static partial class ThemeManager
         }
     }
 
+    private static void ApplyDarkTitleBarInternal(Window window) => ApplyDarkTitleBar(window);
+
+    private static void ApplyLightTitleBarInternal(Window window) => ApplyLightTitleBar(window);
+
     private static void StyleDarkDatePicker(DatePicker datePicker)
     {
         StyleDatePicker(
