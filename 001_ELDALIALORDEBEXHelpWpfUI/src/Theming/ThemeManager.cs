@@ -805,7 +805,7 @@ public static partial class ThemeManager
         var assemblyName = typeof(ThemeManager).Assembly.GetName().Name
             ?? throw new InvalidOperationException("Nom d'assembly introuvable.");
 
-        var packUriValue = "pack://application:,,,/" + assemblyName + ";component/" + relativePath;
+        var packUriValue = "/" + assemblyName + ";component/" + relativePath;
 
         var dictionary = new ResourceDictionary
         {
