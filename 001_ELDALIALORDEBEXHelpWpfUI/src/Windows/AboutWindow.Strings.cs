@@ -7,15 +7,13 @@ namespace ELDALIA.LORDEBEX.Help.Wpf.UI.Windows
         /// </summary>
         internal static class STRINGS
         {
-            public const string Title_Label_Content = "About ";
+            public const string TitlePrefix = "About ";
             public const string Unknown = "Unknown";
-            public const string Unknown1 = "Unknown";
             public const string Empty = "";
-            public const string Empty1 = "";
             public const string Dot = ".";
             public const string MailTo = "mailto:";
             public const string EmDash = "—";
-            public const string Pdverup = "Update";
+            public const string UpdateCaption = "Update";
         }
     }
 }

@@ -58,13 +58,13 @@ namespace ELDALIA.LORDEBEX.Help.Wpf.UI.Windows
         private void LoadProfile(ApplicationInfoProfile profile)
         {
             // The title prefix is joined to the raw name, even when the name is blank.
-            ProductNameLabel.Content = AboutWindow.STRINGS.Title_Label_Content + profile.Product.ProductName;
+            ProductNameLabel.Content = AboutWindow.STRINGS.TitlePrefix + profile.Product.ProductName;
             ProductNameFallbackLabel.Content = string.IsNullOrWhiteSpace(profile.Product.ProductName) ? AboutWindow.STRINGS.Unknown : profile.Product.ProductName;
             ProductIdLabel.Content = profile.Product.ProductId;
-            ManufacturerLabel.Content = string.IsNullOrWhiteSpace(profile.Product.Manufacturer) ? AboutWindow.STRINGS.Unknown1 : profile.Product.Manufacturer;
+            ManufacturerLabel.Content = string.IsNullOrWhiteSpace(profile.Product.Manufacturer) ? AboutWindow.STRINGS.Unknown : profile.Product.Manufacturer;
             CopyrightLabel.Content = string.IsNullOrEmpty(profile.Product.Copyright) ? AboutWindow.STRINGS.Empty : profile.Product.Copyright;
-            VersionLabel.Content = DotNetVersion();
-            DescriptionLabel.Content = string.IsNullOrWhiteSpace(profile.Product.Description) ? AboutWindow.STRINGS.Empty1 : profile.Product.Description;
+            VersionLabel.Content = GetApplicationVersion();
+            DescriptionLabel.Content = string.IsNullOrWhiteSpace(profile.Product.Description) ? AboutWindow.STRINGS.Empty : profile.Product.Description;
             DownloadUrlRun.Text = profile.Product.DownloadPageUrl;
             PrivacyUrlRun.Text = profile.Product.PrivacyPageUrl;
             EmailRun.Text = profile.Product.EmailContact;
@@ -73,7 +73,7 @@ namespace ELDALIA.LORDEBEX.Help.Wpf.UI.Windows
         /// Prefers ProductVersion, then FileVersion, and falls back to Unknown when neither is set
         /// or the process path is unavailable.
         /// </summary>
-        private static String DotNetVersion()
+        private static String GetApplicationVersion()
         {
             var processPath = Environment.ProcessPath;
             if (String.IsNullOrWhiteSpace(processPath))
@@ -87,9 +87,9 @@ namespace ELDALIA.LORDEBEX.Help.Wpf.UI.Windows
                     : !String.IsNullOrWhiteSpace(info.FileVersion)
                         ? info.FileVersion
                         : AboutWindow.STRINGS.Unknown;
-            return ParseDotNetLicenseText(rawVersion);
+            return FormatVersion(rawVersion);
         }
-        private static String ParseDotNetLicenseText(String rawVersion)
+        private static String FormatVersion(String rawVersion)
         {
             if (String.IsNullOrWhiteSpace(rawVersion))
             {

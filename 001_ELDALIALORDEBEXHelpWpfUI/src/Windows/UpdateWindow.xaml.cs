@@ -104,7 +104,7 @@ namespace ELDALIA.LORDEBEX.Help.Wpf.UI.Windows
             catch (Exception ex)
             {
                 // The full exception text, including the stack trace, is shown to the user.
-                MessageBox.Show(ex.ToString(), AboutWindow.STRINGS.Pdverup, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex.ToString(), AboutWindow.STRINGS.UpdateCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         private void OnCloseClick(object sender, RoutedEventArgs e)
