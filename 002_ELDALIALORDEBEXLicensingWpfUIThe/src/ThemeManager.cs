@@ -28,18 +28,11 @@ public static class ThemeManager
     // COULEURS DARK THEME
     // ═══════════════════════════════════════════════════════════════════════════
     private static readonly SolidColorBrush DarkBackground = CreateFrozenBrush(32, 32, 32);
-    /// <summary>
-    /// Used only as the pressed button background; text inputs use DarkButton instead.
-    /// </summary>
-    private static readonly SolidColorBrush DarkInput = CreateFrozenBrush(25, 25, 25);
+    private static readonly SolidColorBrush DarkButtonPressed = CreateFrozenBrush(25, 25, 25);
 
-    private static readonly SolidColorBrush DarkButton = CreateFrozenBrush(45, 45, 45);
-    private static readonly SolidColorBrush DarkButtonBorder = CreateFrozenBrush(70, 70, 70);
-    /// <summary>
-    /// Serves as the general dark foreground: window text, labels, carets and check marks, not only
-    /// buttons.
-    /// </summary>
-    private static readonly SolidColorBrush DarkButtonText = CreateFrozenBrush(255, 255, 255);
+    private static readonly SolidColorBrush DarkControl = CreateFrozenBrush(45, 45, 45);
+    private static readonly SolidColorBrush DarkBorder = CreateFrozenBrush(70, 70, 70);
+    private static readonly SolidColorBrush DarkText = CreateFrozenBrush(255, 255, 255);
     private static readonly SolidColorBrush DarkHyperlink = CreateFrozenBrush(120, 180, 255);
 
     // ═══════════════════════════════════════════════════════════════════════════
@@ -47,10 +40,7 @@ public static class ThemeManager
     // ═══════════════════════════════════════════════════════════════════════════
     private static readonly SolidColorBrush LightBackground = CreateFrozenBrush(250, 250, 250);
     private static readonly SolidColorBrush LightInput = CreateFrozenBrush(255, 255, 255);
-    /// <summary>
-    /// Also used as the light button border.
-    /// </summary>
-    private static readonly SolidColorBrush LightInputBorder = CreateFrozenBrush(173, 173, 173);
+    private static readonly SolidColorBrush LightBorder = CreateFrozenBrush(173, 173, 173);
     private static readonly SolidColorBrush LightText = CreateFrozenBrush(32, 32, 32);
     private static readonly SolidColorBrush LightHyperlink = CreateFrozenBrush(0, 102, 204);
     private static readonly SolidColorBrush LightButtonHover = CreateFrozenBrush(229, 243, 255);
@@ -114,7 +104,7 @@ public static class ThemeManager
         ReplaceThemeDictionary(window, "UI/Theming/Dark.xaml");
 
         window.Background = DarkBackground;
-        window.Foreground = DarkButtonText;
+        window.Foreground = DarkText;
 
         StyleElements(window, isDark: true);
     }
@@ -192,34 +182,34 @@ public static class ThemeManager
 
             case TextBox textBox:
                 // Inputs sit slightly lighter (45) than the window background (32).
-                textBox.Background = DarkButton;
-                textBox.BorderBrush = DarkButtonBorder;
-                textBox.CaretBrush = DarkButtonText;
+                textBox.Background = DarkControl;
+                textBox.BorderBrush = DarkBorder;
+                textBox.CaretBrush = DarkText;
                 // Title-bar-tagged elements keep their own text colour; only background, border
                 // and caret change.
                 if (!isTitleBar)
                 {
-                    textBox.Foreground = DarkButtonText;
+                    textBox.Foreground = DarkText;
                 }
 
                 break;
 
             case PasswordBox passwordBox:
-                passwordBox.Background = DarkButton;
-                passwordBox.BorderBrush = DarkButtonBorder;
+                passwordBox.Background = DarkControl;
+                passwordBox.BorderBrush = DarkBorder;
                 if (!isTitleBar)
                 {
-                    passwordBox.Foreground = DarkButtonText;
+                    passwordBox.Foreground = DarkText;
                 }
 
                 break;
 
             case ComboBox comboBox:
-                comboBox.Background = DarkButton;
-                comboBox.BorderBrush = DarkButtonBorder;
+                comboBox.Background = DarkControl;
+                comboBox.BorderBrush = DarkBorder;
                 if (!isTitleBar)
                 {
-                    comboBox.Foreground = DarkButtonText;
+                    comboBox.Foreground = DarkText;
                 }
 
                 break;
@@ -229,7 +219,7 @@ public static class ThemeManager
                 label.Background = Brushes.Transparent;
                 if (!isTitleBar)
                 {
-                    label.Foreground = DarkButtonText;
+                    label.Foreground = DarkText;
                 }
 
                 break;
@@ -237,7 +227,7 @@ public static class ThemeManager
             case TextBlock textBlock:
                 if (!isTitleBar)
                 {
-                    textBlock.Foreground = DarkButtonText;
+                    textBlock.Foreground = DarkText;
                 }
 
                 break;
@@ -270,7 +260,7 @@ public static class ThemeManager
                 control.Background = DarkBackground;
                 if (!isTitleBar)
                 {
-                    control.Foreground = DarkButtonText;
+                    control.Foreground = DarkText;
                 }
 
                 break;
@@ -292,7 +282,7 @@ public static class ThemeManager
 
             case TextBox textBox:
                 textBox.Background = LightInput;
-                textBox.BorderBrush = LightInputBorder;
+                textBox.BorderBrush = LightBorder;
                 textBox.CaretBrush = LightText;
                 if (!isTitleBar)
                 {
@@ -303,7 +293,7 @@ public static class ThemeManager
 
             case PasswordBox passwordBox:
                 passwordBox.Background = LightInput;
-                passwordBox.BorderBrush = LightInputBorder;
+                passwordBox.BorderBrush = LightBorder;
                 if (!isTitleBar)
                 {
                     passwordBox.Foreground = LightText;
@@ -313,7 +303,7 @@ public static class ThemeManager
 
             case ComboBox comboBox:
                 comboBox.Background = LightInput;
-                comboBox.BorderBrush = LightInputBorder;
+                comboBox.BorderBrush = LightBorder;
                 if (!isTitleBar)
                 {
                     comboBox.Foreground = LightText;
@@ -388,7 +378,7 @@ public static class ThemeManager
         // carried over through BasedOn.
         var style = new Style(typeof(Button));
         style.Setters.Add(new Setter(Control.BackgroundProperty, DarkBackground));
-        style.Setters.Add(new Setter(Control.BorderBrushProperty, DarkButtonBorder));
+        style.Setters.Add(new Setter(Control.BorderBrushProperty, DarkBorder));
         style.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(1)));
         style.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(10, 4, 10, 4)));
         style.Setters.Add(new Setter(FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Hand));
@@ -397,17 +387,17 @@ public static class ThemeManager
         // colour.
         if (!isTitleBar)
         {
-            style.Setters.Add(new Setter(Control.ForegroundProperty, DarkButtonText));
+            style.Setters.Add(new Setter(Control.ForegroundProperty, DarkText));
         }
 
-        var trigger = new Trigger { Property = UIElement.IsMouseOverProperty, Value = true };
-        trigger.Setters.Add(new Setter(Control.BackgroundProperty, DarkButton));
-        var trigger2 = new Trigger { Property = ButtonBase.IsPressedProperty, Value = true };
-        trigger2.Setters.Add(new Setter(Control.BackgroundProperty, DarkInput));
-        style.Triggers.Add(trigger);
+        var hoverTrigger = new Trigger { Property = UIElement.IsMouseOverProperty, Value = true };
+        hoverTrigger.Setters.Add(new Setter(Control.BackgroundProperty, DarkControl));
+        var pressedTrigger = new Trigger { Property = ButtonBase.IsPressedProperty, Value = true };
+        pressedTrigger.Setters.Add(new Setter(Control.BackgroundProperty, DarkButtonPressed));
+        style.Triggers.Add(hoverTrigger);
         // IsPressed is added last so it wins while the pointer is both over and pressing; a later
         // trigger overrides an earlier one for the same property.
-        style.Triggers.Add(trigger2);
+        style.Triggers.Add(pressedTrigger);
 
         button.Style = style;
     }
@@ -428,7 +418,7 @@ public static class ThemeManager
     {
         var style = new Style(typeof(Button));
         style.Setters.Add(new Setter(Control.BackgroundProperty, LightBackground));
-        style.Setters.Add(new Setter(Control.BorderBrushProperty, LightInputBorder));
+        style.Setters.Add(new Setter(Control.BorderBrushProperty, LightBorder));
         style.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(1)));
         style.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(10, 4, 10, 4)));
         style.Setters.Add(new Setter(FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Hand));
@@ -438,12 +428,12 @@ public static class ThemeManager
             style.Setters.Add(new Setter(Control.ForegroundProperty, LightText));
         }
 
-        var trigger = new Trigger { Property = UIElement.IsMouseOverProperty, Value = true };
-        trigger.Setters.Add(new Setter(Control.BackgroundProperty, LightButtonHover));
-        var trigger2 = new Trigger { Property = ButtonBase.IsPressedProperty, Value = true };
-        trigger2.Setters.Add(new Setter(Control.BackgroundProperty, LightButtonPressed));
-        style.Triggers.Add(trigger);
-        style.Triggers.Add(trigger2);
+        var hoverTrigger = new Trigger { Property = UIElement.IsMouseOverProperty, Value = true };
+        hoverTrigger.Setters.Add(new Setter(Control.BackgroundProperty, LightButtonHover));
+        var pressedTrigger = new Trigger { Property = ButtonBase.IsPressedProperty, Value = true };
+        pressedTrigger.Setters.Add(new Setter(Control.BackgroundProperty, LightButtonPressed));
+        style.Triggers.Add(hoverTrigger);
+        style.Triggers.Add(pressedTrigger);
 
         button.Style = style;
     }
@@ -551,12 +541,12 @@ public static class ThemeManager
 
     private static void StyleDatePickerForDarkTheme(DatePicker dp)
     {
-        StyleDatePickerCore(dp, DarkButton, DarkButtonBorder, DarkButtonText);
+        StyleDatePickerCore(dp, DarkControl, DarkBorder, DarkText);
     }
 
     private static void StyleDatePickerForLightTheme(DatePicker dp)
     {
-        StyleDatePickerCore(dp, LightInput, LightInputBorder, LightText);
+        StyleDatePickerCore(dp, LightInput, LightBorder, LightText);
     }
 
     private static void StyleDatePickerCore(DatePicker dp, SolidColorBrush background, SolidColorBrush border, SolidColorBrush foreground)
@@ -579,12 +569,12 @@ public static class ThemeManager
 
     private static void StyleCheckBoxForDarkTheme(CheckBox cb)
     {
-        StyleCheckBoxCore(cb, DarkButton, DarkButtonBorder, DarkButtonText);
+        StyleCheckBoxCore(cb, DarkControl, DarkBorder, DarkText);
     }
 
     private static void StyleCheckBoxForLightTheme(CheckBox cb)
     {
-        StyleCheckBoxCore(cb, LightInput, LightInputBorder, LightText);
+        StyleCheckBoxCore(cb, LightInput, LightBorder, LightText);
     }
 
     private static void StyleCheckBoxCore(CheckBox cb, SolidColorBrush boxBg, SolidColorBrush boxBorder, SolidColorBrush textFg)
@@ -640,10 +630,10 @@ public static class ThemeManager
 
         // Matches IsChecked == true only, so the indeterminate (null) state shows an empty box,
         // like unchecked.
-        var trigger = new Trigger { Property = ToggleButton.IsCheckedProperty, Value = true };
+        var checkedTrigger = new Trigger { Property = ToggleButton.IsCheckedProperty, Value = true };
         // The target name must match checkIndicator.Name set above.
-        trigger.Setters.Add(new Setter(UIElement.VisibilityProperty, Visibility.Visible, "checkIndicator"));
-        template.Triggers.Add(trigger);
+        checkedTrigger.Setters.Add(new Setter(UIElement.VisibilityProperty, Visibility.Visible, "checkIndicator"));
+        template.Triggers.Add(checkedTrigger);
 
         // Disabled
         var triggerDisabled = new Trigger { Property = UIElement.IsEnabledProperty, Value = false };
