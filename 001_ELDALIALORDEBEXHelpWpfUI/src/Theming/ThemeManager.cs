@@ -528,7 +528,7 @@ public static partial class ThemeManager
             // another one.
             window.SourceInitialized += (_, _) =>
             {
-                ApplyDarkTitleBarInternal(window);
+                ApplyDarkTitleBar(window);
             };
 
             return;
@@ -583,7 +583,7 @@ public static partial class ThemeManager
         {
             window.SourceInitialized += (_, _) =>
             {
-                ApplyLightTitleBarInternal(window);
+                ApplyLightTitleBar(window);
             };
 
             return;
@@ -621,10 +621,6 @@ public static partial class ThemeManager
                 sizeof(int));
         }
     }
-
-    private static void ApplyDarkTitleBarInternal(Window window) => ApplyDarkTitleBar(window);
-
-    private static void ApplyLightTitleBarInternal(Window window) => ApplyLightTitleBar(window);
 
     private static void StyleDarkDatePicker(DatePicker datePicker)
     {
